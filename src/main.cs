@@ -73,8 +73,6 @@ namespace Evsanor.Paghe
 						ValidationEventHandler(ValidationSchemaCallBack);
 					schemaCol.Add(null, schemaReader);
 					valLettore = new XmlValidatingReader(xmlReader);
-					// With no resolver, external references in the document are not fetched.
-					valLettore.XmlResolver = null;
 					valLettore.ValidationType = ValidationType.Schema;
 					valLettore.Schemas.Add(schemaCol);
 					valLettore.ValidationEventHandler += new 
