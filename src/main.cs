@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace Evsanor.Paghe
 {
-	// ogni elemento validato Ŕ scritto in linea crea un file errori
+	// ogni elemento validato è scritto in linea crea un file errori
 	public class ValidaXmlDoc {
 		private static bool siValido=true;
 		private static StreamWriter errScrittore;
