@@ -19,7 +19,7 @@ namespace Evsanor.Paghe
 					string paramPass="";
 					int ciclo;
 					for (ciclo=0;ciclo<args.Length;ciclo++)
-						paramPass+=Convert.ToString(args[ciclo]);
+						paramPass+=args[ciclo];
 					string strErr = string.Format("Paramatri passati:\n {0} \nSono errati",paramPass);
 					MessageBox.Show(strErr,"Paghe-Telematico errore in xsdvalid");
 					return ;
